@@ -45,7 +45,7 @@ namespace Crystal_Reports_Updater_Test
             // thread-pool threads.
             synchronizationContext = SynchronizationContext.Current;
 
-            _seriLog = new SeriLogging("https://webhook.example/IncomingWebhook/WEBHOOK_ID_PLACEHOLDER",
+            _seriLog = new SeriLogging(CrystalReportsUpdater.Properties.Settings.Default.WebhookURL,
                 $"{AppDomain.CurrentDomain.BaseDirectory}SerilogErrors", 30);
         }
 

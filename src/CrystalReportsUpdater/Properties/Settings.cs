@@ -14,5 +14,14 @@ namespace CrystalReportsUpdater.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://webhook.example/IncomingWebhook/WEBHOOK_ID_PLACEHOLDER")]
+        public string WebhookURL {
+            get {
+                return ((string)(this["WebhookURL"]));
+            }
+        }
     }
 }
