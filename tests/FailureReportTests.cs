@@ -10,19 +10,18 @@ namespace CrystalReportsUpdater.Tests
     /// </summary>
     public class FailureReportTests
     {
-        static UpdaterRun StartFailingRun(string without)
+        static void StartFailing(UpdaterRun run, string without)
         {
-            var run = new UpdaterRun();
             run.SetRegistry(UpdaterRun.Key32, "CRRuntime32Version", "13.0.26");
             run.Start("cmd.exe " + without);
-            return run;
         }
 
         [Fact]
         public void AFailedUpdateIsReportedToTheWebhook()
         {
-            using (var run = StartFailingRun(""))
+            using (var run = new UpdaterRun())
             {
+                StartFailing(run, "");
                 run.WaitFor(() => run.Output.Contains("(end of card)"));
 
                 Assert.Contains("Exception:", run.Log);
@@ -38,8 +37,9 @@ namespace CrystalReportsUpdater.Tests
         [Fact]
         public void WithTheDatabaseDownTheStoreIsNa()
         {
-            using (var run = StartFailingRun("sqlserver"))
+            using (var run = new UpdaterRun())
             {
+                StartFailing(run, "sqlserver");
                 // Each of the two queries waits out the connection timeout of 15 seconds.
                 run.WaitFor(() => run.Output.Contains("(end of card)"), 90);
 
@@ -57,8 +57,7 @@ namespace CrystalReportsUpdater.Tests
                 Directory.CreateDirectory(errors);
                 File.WriteAllText(old, "");
                 File.SetLastWriteTime(old, DateTime.Now.AddDays(-31));
-                run.SetRegistry(UpdaterRun.Key32, "CRRuntime32Version", "13.0.26");
-                run.Start("cmd.exe teams");
+                StartFailing(run, "teams");
 
                 run.WaitFor(() => !File.Exists(old));
                 Assert.Contains("Caught exception while emitting to sink", UpdaterRun.ReadIfThere(Path.Combine(errors, $"SeriLog - {DateTime.Now:dd.MM.yyyy}.log")));

@@ -13,6 +13,8 @@ namespace CrystalReportsUpdater.Tests
         static string[] InstallerCommands(UpdaterRun run) =>
             Regex.Matches(run.Output, "Windows Installer stand-in: (msiexec .*)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
 
+        static string InstallCommand(UpdaterRun run) => $"msiexec /i {run.App}/CR13SP32MSI32_0-80007712.MSI /qn";
+
         [Fact]
         public void AWorkstationOnTheLatestVersionIsLeftAsItIs()
         {
@@ -36,7 +38,7 @@ namespace CrystalReportsUpdater.Tests
                 run.Start();
                 run.WaitUntilComplete();
 
-                Assert.Equal(new[] { $"msiexec /i {run.App}/CR13SP32MSI32_0-80007712.MSI /qn" }, InstallerCommands(run));
+                Assert.Equal(new[] { InstallCommand(run) }, InstallerCommands(run));
                 Assert.Contains("Config file updated", run.Log);
                 XNamespace asm = "urn:schemas-microsoft-com:asm.v1";
                 var assemblies = XDocument.Load(run.MelteRexConfig).Root.Element("runtime").Element(asm + "assemblyBinding").Elements(asm + "dependentAssembly").ToList();
@@ -72,8 +74,8 @@ namespace CrystalReportsUpdater.Tests
                 run.WaitUntilComplete();
 
                 Assert.Equal(productCodes.Split(' ').Select(code => $"msiexec /x {code} /qn")
-                    .Concat(new[] { $"msiexec /i {run.App}/CR13SP32MSI32_0-80007712.MSI /qn" }), InstallerCommands(run));
-                Assert.False(Directory.Exists(Path.Combine(run.Folder, "registry", "LocalMachine", UninstallEntry.ToLowerInvariant().Replace('\\', '/'))));
+                    .Concat(new[] { InstallCommand(run) }), InstallerCommands(run));
+                Assert.False(Directory.Exists(run.RegistryFolder(UninstallEntry)));
                 Assert.Contains("Config file updated", run.Log);
             }
         }

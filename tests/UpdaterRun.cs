@@ -42,10 +42,13 @@ namespace CrystalReportsUpdater.Tests
 
         public static string ReadIfThere(string path) => File.Exists(path) ? File.ReadAllText(path) : "";
 
+        /// <summary>Where Mono's registry keeps a key under HKEY_LOCAL_MACHINE.</summary>
+        public string RegistryFolder(string key) => Path.Combine(Folder, "registry", "LocalMachine", key.ToLowerInvariant().Replace('\\', '/'));
+
         /// <summary>A string value under HKEY_LOCAL_MACHINE, in the files of Mono's registry.</summary>
         public void SetRegistry(string key, string name, string value)
         {
-            string folder = Path.Combine(Folder, "registry", "LocalMachine", key.ToLowerInvariant().Replace('\\', '/'));
+            string folder = RegistryFolder(key);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "values.xml"), $"<values>\n<value name=\"{name}\"\ntype=\"string\">{value}</value>\n</values>\n");
         }
