@@ -15,6 +15,10 @@ namespace CrystalReportsUpdater.Tests
 
         static string InstallCommand(UpdaterRun run) => $"msiexec /i {run.App}/CR13SP32MSI32_0-80007712.MSI /qn";
 
+        const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+
+        static void WaitUntilReported(UpdaterRun run) => run.WaitFor(() => run.Output.Contains("(end of card)"));
+
         [Fact]
         public void AWorkstationOnTheLatestVersionIsLeftAsItIs()
         {
@@ -64,18 +68,36 @@ namespace CrystalReportsUpdater.Tests
         [InlineData("13.0.5", null, "13.0.0.99", "{0441D301-5C34-4DC6-B7C8-0727344AA220}")]
         public void KnownOldRuntimesAreUninstalledBeforeTheInstall(string version32, string version64, string displayVersion64, string productCodes)
         {
-            const string UninstallEntry = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0441D301-5C34-4DC6-B7C8-0727344AA220}";
             using (var run = new UpdaterRun())
             {
+                foreach (string code in productCodes.Split(' '))
+                {
+                    run.SetRegistry(Uninstall + code, "DisplayName", "Crystal Reports runtime");
+                }
                 run.SetRegistry(UpdaterRun.Key32, "CRRuntime32Version", version32);
                 if (version64 != null) run.SetRegistry(UpdaterRun.Key64, "CRRuntime64Version", version64);
-                if (displayVersion64 != null) run.SetRegistry(UninstallEntry, "DisplayVersion", displayVersion64);
+                if (displayVersion64 != null) run.SetRegistry(Uninstall + "{0441D301-5C34-4DC6-B7C8-0727344AA220}", "DisplayVersion", displayVersion64);
                 run.Start();
                 run.WaitUntilComplete();
 
                 Assert.Equal(productCodes.Split(' ').Select(code => $"msiexec /x {code} /qn")
                     .Concat(new[] { InstallCommand(run) }), InstallerCommands(run));
-                Assert.False(Directory.Exists(run.RegistryFolder(UninstallEntry)));
+                Assert.All(productCodes.Split(' '), code => Assert.False(Directory.Exists(run.RegistryFolder(Uninstall + code))));
+                Assert.Contains("Config file updated", run.Log);
+            }
+        }
+
+        [Fact]
+        public void AnUninstallOfAProductThatIsNotInstalledDoesNotHoldUpTheInstall()
+        {
+            using (var run = new UpdaterRun())
+            {
+                run.SetRegistry(UpdaterRun.Key32, "CRRuntime32Version", "13.0.26");
+                run.Start();
+                // The wait for an installer that never starts ends after 60 polls.
+                run.WaitFor(() => run.Log.Contains("Crystal reports update completed"), 120);
+
+                Assert.Equal(new[] { "msiexec /x {007E6B4F-6276-470C-9799-E572E9A8C984} /qn", InstallCommand(run) }, InstallerCommands(run));
                 Assert.Contains("Config file updated", run.Log);
             }
         }
@@ -98,16 +120,34 @@ namespace CrystalReportsUpdater.Tests
         }
 
         [Fact]
-        public void AnInstallThatBringsNoNewRuntimeLeavesTheConfig()
+        public void AConfigThatCannotBeReadIsReportedAsAFailure()
+        {
+            using (var run = new UpdaterRun())
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(run.MelteRexConfig));
+                File.WriteAllText(run.MelteRexConfig, "not xml");
+                run.Start();
+                WaitUntilReported(run);
+
+                Assert.Contains("Exception: System.Xml.XmlException", run.Log);
+            }
+        }
+
+        [Fact]
+        public void AnInstallThatBringsNoNewRuntimeFailsAndLeavesTheConfig()
         {
             using (var run = new UpdaterRun())
             {
                 run.Start(without: "CR13SP32MSI32_0-80007712.MSI");
-                run.WaitUntilComplete();
+                WaitUntilReported(run);
 
                 Assert.Single(InstallerCommands(run));
+                Assert.Contains("Exception: System.Exception: Crystal reports 13.0.32 was not found after the install", run.Log);
                 Assert.DoesNotContain("Config file", run.Log);
                 Assert.Equal(StubConfig, File.ReadAllText(run.MelteRexConfig));
+                // Once the message box is closed, the window tells of the failure.
+                run.WaitFor(() => run.Click("OK") && run.Log.Contains("Crystal reports update failed"));
+                Assert.DoesNotContain("Crystal reports update completed", run.Log);
             }
         }
 
@@ -121,11 +161,7 @@ namespace CrystalReportsUpdater.Tests
                 run.WaitUntilComplete();
 
                 // The button is enabled just after the last log line, so the click is repeated until it takes.
-                run.WaitFor(() =>
-                {
-                    System.Diagnostics.Process.Start("xdotool", "search --name \"^Start MelteRex$\" mousemove --window %1 20 20 click 1").WaitForExit();
-                    return run.HasExited;
-                });
+                run.WaitFor(() => run.Click("Start MelteRex") && run.HasExited);
                 Assert.Contains($"MelteRex stand-in started: {run.App}/", run.Output);
             }
         }

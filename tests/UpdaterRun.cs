@@ -71,6 +71,13 @@ namespace CrystalReportsUpdater.Tests
             process.BeginErrorReadLine();
         }
 
+        /// <summary>Clicks the control that shows this text, if there is one, and returns true.</summary>
+        public bool Click(string text)
+        {
+            Process.Start("xdotool", $"search --name \"^{text}$\" mousemove --window %1 5 5 click 1").WaitForExit();
+            return true;
+        }
+
         public void WaitFor(Func<bool> condition, int seconds = 60)
         {
             for (var clock = Stopwatch.StartNew(); !condition(); Thread.Sleep(500))

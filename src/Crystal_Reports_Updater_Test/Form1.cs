@@ -30,10 +30,14 @@ namespace Crystal_Reports_Updater_Test
         /// </summary>
         bool IsComplete = false;
         /// <summary>
-        /// Set only when no runtime is found and the OS is 32-bit. It switches the final message
-        /// and icon.
+        /// Set when the OS is 32-bit and the runtime is not on the latest version. It switches the
+        /// final message and icon.
         /// </summary>
         bool OperatingSystemErr = false;
+        /// <summary>
+        /// Set in the catch block when the update fails. It switches the final message and icon.
+        /// </summary>
+        bool UpdateErr = false;
         readonly SeriLogging _seriLog;
         readonly SynchronizationContext synchronizationContext;
 
@@ -186,13 +190,14 @@ namespace Crystal_Reports_Updater_Test
                             });
 
                             // The registry is read again after the install. The config is changed
-                            // only if it now reports exactly UpdateVersion.
+                            // only if it now reports exactly UpdateVersion, else the update fails.
                             if (GetVersion32() == UpdateVersion)
                             {
-                                UpdateConfig();
+                                await UpdateConfig();
 
                                 return;
                             }
+                            throw new Exception($"Crystal reports {UpdateVersion} was not found after the install");
 
                         }
                         else
@@ -201,6 +206,7 @@ namespace Crystal_Reports_Updater_Test
                             {
                                 DoProgUpdate($"32bit OS detected, system not compatible! Please contact your administrator", UpdateProg);
                             });
+                            OperatingSystemErr = true;
 
                             return;
                         }
@@ -233,10 +239,11 @@ namespace Crystal_Reports_Updater_Test
 
                         if (GetVersion32() == UpdateVersion)
                         {
-                            UpdateConfig();
+                            await UpdateConfig();
 
                             return;
                         }
+                        throw new Exception($"Crystal reports {UpdateVersion} was not found after the install");
                     }
                     else
                         OperatingSystemErr = true;
@@ -248,6 +255,7 @@ namespace Crystal_Reports_Updater_Test
             {
                 // Failures go to the local log, the webhook logger and a message box. The finally
                 // block still enables the button.
+                UpdateErr = true;
                 Log("Exception: " + a.ToString());
                 _seriLog.LogEvent("There was an issue processing crystal report updates", a,LogEventLevel.Error);
                 MessageBox.Show(a.ToString());
@@ -260,6 +268,11 @@ namespace Crystal_Reports_Updater_Test
                 {
                     FinalMessage = "32bit Windows installation detected, system not compatible!";
                     button1.Text = "Exit Application";
+                    picStatus2.Visible = true;
+                }
+                else if (UpdateErr)
+                {
+                    FinalMessage = "Crystal reports update failed";
                     picStatus2.Visible = true;
                 }
                 else
@@ -290,17 +303,20 @@ namespace Crystal_Reports_Updater_Test
             startInfo.Arguments = "/C " + command;
             install.StartInfo = startInfo;
             install.Start();
+            install.Dispose();
         }
 
         /// <summary>
-        /// Two phases, polled once a second with no upper limit. First it waits until the Windows
-        /// Installer execution mutex exists, then until it is gone. If another installer already
-        /// holds it, the first phase ends at once.
+        /// Two phases, polled once a second. First it waits until the Windows Installer execution
+        /// mutex exists, for at most 60 polls, as an msiexec that fails at once never takes it;
+        /// then until it is gone, with no upper limit. If another installer already holds it, the
+        /// first phase ends at once.
         /// </summary>
         private void InstallWait()
         {
             Log("Waiting for installer to start");
             bool MutexStarted = false;
+            int Polls = 0;
             do
             {
                 try
@@ -319,7 +335,7 @@ namespace Crystal_Reports_Updater_Test
 
                 System.Threading.Thread.Sleep(1000);
 
-            } while (MutexStarted != true);
+            } while (MutexStarted != true && ++Polls < 60);
 
             Log("Waiting for installer to complete");
             MutexStarted = true;
@@ -407,7 +423,7 @@ namespace Crystal_Reports_Updater_Test
             return version;
         }
 
-        private async void UpdateConfig()
+        private async Task UpdateConfig()
         {
             // DoProgUpdate logs, so it is kept off the UI thread.
             await Task.Run(() =>
@@ -431,7 +447,7 @@ namespace Crystal_Reports_Updater_Test
             }
 
             var runtimeElement = doc.CreateElement("runtime");
-            var assemblyBinding = doc.CreateElement("assemblyBinding");
+            var assemblyBinding = doc.CreateElement("assemblyBinding", "urn:schemas-microsoft-com:asm.v1");
             assemblyBinding.SetAttribute("xmlns", "urn:schemas-microsoft-com:asm.v1");
 
             assemblyBinding.AppendChild(CreateDependantAssembly(doc, "CrystalDecisions.CrystalReports.Engine"));
@@ -464,7 +480,7 @@ namespace Crystal_Reports_Updater_Test
         /// </summary>
         private XmlElement CreateDependantAssembly(XmlDocument xmlDoc, string _name)
         {
-            XmlElement dependantAssembly = xmlDoc.CreateElement("dependentAssembly");
+            XmlElement dependantAssembly = xmlDoc.CreateElement("dependentAssembly", "urn:schemas-microsoft-com:asm.v1");
             dependantAssembly.AppendChild(CreateAssemblyIdentity(xmlDoc, _name));
             dependantAssembly.AppendChild(CreateBindingRedirect(xmlDoc));
             return dependantAssembly;
@@ -472,7 +488,7 @@ namespace Crystal_Reports_Updater_Test
 
         private XmlElement CreateAssemblyIdentity(XmlDocument xmlDoc, string _name)
         {
-            var assemblyIdentity = xmlDoc.CreateElement("assemblyIdentity");
+            var assemblyIdentity = xmlDoc.CreateElement("assemblyIdentity", "urn:schemas-microsoft-com:asm.v1");
             assemblyIdentity.SetAttribute("name", _name);
             // All the listed assemblies share this token. A name signed with a different key would
             // not match.
@@ -483,7 +499,7 @@ namespace Crystal_Reports_Updater_Test
 
         private XmlElement CreateBindingRedirect(XmlDocument xmlDoc)
         {
-            var bindingRedirect = xmlDoc.CreateElement("bindingRedirect");
+            var bindingRedirect = xmlDoc.CreateElement("bindingRedirect", "urn:schemas-microsoft-com:asm.v1");
             // A single version, not a range. Only references to exactly 13.0.2000.0 are sent to
             // 13.0.4000.0.
             bindingRedirect.SetAttribute("oldVersion", "13.0.2000.0");

@@ -36,7 +36,9 @@ namespace WindowsInstaller
         /// <summary>
         /// One connection brings one command line, an argument a line: msiexec /i PACKAGE or
         /// msiexec /x {ProductCode}, then its options. The mutex is held while it works and for
-        /// longer than InstallWait's one-second poll, so that the updater sees it come and go.
+        /// longer than InstallWait's one-second poll, so that the updater sees it come and go. As
+        /// Windows Installer does, /x of a product that has no Uninstall key fails at once, with no
+        /// mutex.
         /// </summary>
         static void Serve(TcpClient client)
         {
@@ -50,6 +52,12 @@ namespace WindowsInstaller
                 }
             }
             Console.WriteLine("Windows Installer stand-in: " + string.Join(" ", command));
+            string uninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + (command.Count > 2 ? command[2] : "");
+            if (command.Count > 2 && command[1] == "/x" && Registry.LocalMachine.OpenSubKey(uninstallKey) == null)
+            {
+                Console.WriteLine("Windows Installer stand-in: product not installed " + command[2]);
+                return;
+            }
 
             using (var mutex = new Mutex(true, @"Global\_MSIExecute"))
             {
@@ -59,7 +67,7 @@ namespace WindowsInstaller
                 }
                 else if (command.Count > 2 && command[1] == "/x")
                 {
-                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + command[2], false);
+                    Registry.LocalMachine.DeleteSubKeyTree(uninstallKey, false);
                 }
                 Thread.Sleep(3000);
                 mutex.ReleaseMutex();

@@ -44,8 +44,13 @@ namespace CrystalReportsUpdater.Classes
             //Webhook URL
             string PathToDriver = @"C:\Cashpos\CashPos.exe.config";
             XmlDocument reader = new XmlDocument();
-            reader.Load(PathToDriver);
-            String Conn = reader.GetElementsByTagName("add").Item(0).Attributes[1].Value;
+            // A missing or malformed POS config does not stop the logger: DoDbStuff reads it again.
+            try
+            {
+                reader.Load(PathToDriver);
+                String Conn = reader.GetElementsByTagName("add").Item(0).Attributes[1].Value;
+            }
+            catch (Exception) { }
             WebhookURL = _WebhookURL;
 
             //Error log directory & file
@@ -66,9 +71,18 @@ namespace CrystalReportsUpdater.Classes
                 // This sets TLS 1.2 for the whole process, since .NET Framework 4.5.2 does not
                 // enable it by default for outgoing HTTPS.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+                // A local log that cannot be read is sent empty, so the event itself still goes out.
+                string Logs = "";
+                try
+                {
+                    Logs = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + LogFile);
+                }
+                catch (Exception) { }
                 
                 // The logger is rebuilt on every call because the Teams card title carries this
-                // event's level, and the static property is replaced each time.
+                // event's level, and the static property is replaced each time. It is disposed after
+                // the write, which flushes its sink.
                 LoggerConfig = new LoggerConfiguration()
                     .WriteTo.MicrosoftTeams(
                         WebhookURL, 
@@ -81,8 +95,9 @@ namespace CrystalReportsUpdater.Classes
                     .ForContext("Date", GetServerTime())
                     .ForContext("App Version", Assembly.GetExecutingAssembly().GetName().Version.ToString())
                     .ForContext("Workstation", Environment.MachineName)
-                    .ForContext("Logs", File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + LogFile))
+                    .ForContext("Logs", Logs)
                     .Write(MessageLogLevel, Excep, Message);
+                LoggerConfig.Dispose();
             }
             catch (Exception) { }
         }
