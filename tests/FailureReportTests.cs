@@ -22,7 +22,7 @@ namespace CrystalReportsUpdater.Tests
             using (var run = new UpdaterRun())
             {
                 StartFailing(run, "");
-                run.WaitFor(() => run.Output.Contains("(end of card)"));
+                run.WaitUntilReported();
 
                 Assert.Contains("Exception:", run.Log);
                 string card = run.Output.Substring(run.Output.IndexOf("Teams stand-in received a card"));
@@ -41,7 +41,7 @@ namespace CrystalReportsUpdater.Tests
             {
                 StartFailing(run, "sqlserver");
                 // Each of the two queries waits out the connection timeout of 15 seconds.
-                run.WaitFor(() => run.Output.Contains("(end of card)"), 90);
+                run.WaitUntilReported(90);
 
                 Assert.Contains("\nStore: na\n", run.Output);
             }

@@ -17,8 +17,6 @@ namespace CrystalReportsUpdater.Tests
 
         const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
 
-        static void WaitUntilReported(UpdaterRun run) => run.WaitFor(() => run.Output.Contains("(end of card)"));
-
         [Fact]
         public void AWorkstationOnTheLatestVersionIsLeftAsItIs()
         {
@@ -127,7 +125,7 @@ namespace CrystalReportsUpdater.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(run.MelteRexConfig));
                 File.WriteAllText(run.MelteRexConfig, "not xml");
                 run.Start();
-                WaitUntilReported(run);
+                run.WaitUntilReported();
 
                 Assert.Contains("Exception: System.Xml.XmlException", run.Log);
             }
@@ -139,7 +137,7 @@ namespace CrystalReportsUpdater.Tests
             using (var run = new UpdaterRun())
             {
                 run.Start(without: "CR13SP32MSI32_0-80007712.MSI");
-                WaitUntilReported(run);
+                run.WaitUntilReported();
 
                 Assert.Single(InstallerCommands(run));
                 Assert.Contains("Exception: System.Exception: Crystal reports 13.0.32 was not found after the install", run.Log);

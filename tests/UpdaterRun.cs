@@ -88,6 +88,9 @@ namespace CrystalReportsUpdater.Tests
 
         public void WaitUntilComplete() => WaitFor(() => Log.Contains("Crystal reports update completed"));
 
+        /// <summary>Waits until the Teams stand-in has printed a whole card.</summary>
+        public void WaitUntilReported(int seconds = 60) => WaitFor(() => Output.Contains("(end of card)"), seconds);
+
         public void Dispose()
         {
             if (process != null && !process.HasExited)
