@@ -96,9 +96,9 @@ namespace Crystal_Reports_Updater_Test
 
                 // MSI product codes passed to msiexec /x. Each one is used only for the version it
                 // is paired with in the switches below.
-                string uninstall13021 = "msiexec /x {083988D7-BDA9-4244-983B-409A634BBC09} /qn";
-                string Uninstall13071 = "msiexec /x {A5C0BFEA-E59D-4245-A970-81BC16232221} /qn";
-                string Uninstall13260 = "msiexec /x {007E6B4F-6276-470C-9799-E572E9A8C984} /qn";
+                string Uninstall1301 = "msiexec /x {083988D7-BDA9-4244-983B-409A634BBC09} /qn";
+                string Uninstall1307 = "msiexec /x {A5C0BFEA-E59D-4245-A970-81BC16232221} /qn";
+                string Uninstall13026 = "msiexec /x {007E6B4F-6276-470C-9799-E572E9A8C984} /qn";
 
                 string UninstallOfficial1300099 = "msiexec /x {0441D301-5C34-4DC6-B7C8-0727344AA220} /qn";
                 string UninstallOfficial13010 = "msiexec /x {9EFF1F10-990C-4DE8-A4C7-7EEE1952F159} /qn";
@@ -112,13 +112,13 @@ namespace Crystal_Reports_Updater_Test
                 switch (_32Ver)
                 {
                     case "13.0.1":
-                        Uninstall32 = uninstall13021;
+                        Uninstall32 = Uninstall1301;
                         break;
                     case "13.0.7":
-                        Uninstall32 = Uninstall13071;
+                        Uninstall32 = Uninstall1307;
                         break;
                     case "13.0.26":
-                        Uninstall32 = Uninstall13260;
+                        Uninstall32 = Uninstall13026;
                         break;
                 }
                 // "13.0.26" also appears in the 32-bit switch but maps to a different product code
