@@ -66,9 +66,10 @@ namespace CrystalReportsUpdater.Tests
         [InlineData("13.0.5", null, "13.0.0.99", "{0441D301-5C34-4DC6-B7C8-0727344AA220}")]
         public void KnownOldRuntimesAreUninstalledBeforeTheInstall(string version32, string version64, string displayVersion64, string productCodes)
         {
+            string[] codes = productCodes.Split(' ');
             using (var run = new UpdaterRun())
             {
-                foreach (string code in productCodes.Split(' '))
+                foreach (string code in codes)
                 {
                     run.SetRegistry(Uninstall + code, "DisplayName", "Crystal Reports runtime");
                 }
@@ -78,9 +79,9 @@ namespace CrystalReportsUpdater.Tests
                 run.Start();
                 run.WaitUntilComplete();
 
-                Assert.Equal(productCodes.Split(' ').Select(code => $"msiexec /x {code} /qn")
+                Assert.Equal(codes.Select(code => $"msiexec /x {code} /qn")
                     .Concat(new[] { InstallCommand(run) }), InstallerCommands(run));
-                Assert.All(productCodes.Split(' '), code => Assert.False(Directory.Exists(run.RegistryFolder(Uninstall + code))));
+                Assert.All(codes, code => Assert.False(Directory.Exists(run.RegistryFolder(Uninstall + code))));
                 Assert.Contains("Config file updated", run.Log);
             }
         }
@@ -93,7 +94,7 @@ namespace CrystalReportsUpdater.Tests
                 run.SetRegistry(UpdaterRun.Key32, "CRRuntime32Version", "13.0.26");
                 run.Start();
                 // The wait for an installer that never starts ends after 60 polls.
-                run.WaitFor(() => run.Log.Contains("Crystal reports update completed"), 120);
+                run.WaitUntilComplete(120);
 
                 Assert.Equal(new[] { "msiexec /x {007E6B4F-6276-470C-9799-E572E9A8C984} /qn", InstallCommand(run) }, InstallerCommands(run));
                 Assert.Contains("Config file updated", run.Log);

@@ -86,7 +86,7 @@ namespace CrystalReportsUpdater.Tests
             }
         }
 
-        public void WaitUntilComplete() => WaitFor(() => Log.Contains("Crystal reports update completed"));
+        public void WaitUntilComplete(int seconds = 60) => WaitFor(() => Log.Contains("Crystal reports update completed"), seconds);
 
         /// <summary>Waits until the Teams stand-in has printed a whole card.</summary>
         public void WaitUntilReported(int seconds = 60) => WaitFor(() => Output.Contains("(end of card)"), seconds);
